@@ -128,15 +128,6 @@ public class Graph : MonoBehaviour
                 GraphPoint uiPoint = Instantiate(uiPointPrefab.gameObject, transform, false).GetComponent<GraphPoint>();
                 GraphTime uiTime = Instantiate(uiTimePrefab.gameObject, transform, false).GetComponent<GraphTime>();
 
-                // The second record still gets an instance, kept inactive and left out of the
-                // tracked lists.
-                if (i == 1)
-                {
-                    uiPoint.gameObject.SetActive(false);
-                    uiTime.gameObject.SetActive(false);
-                    continue;
-                }
-
                 uiPoint.gameObject.SetActive(true);
                 uiTime.gameObject.SetActive(true);
 

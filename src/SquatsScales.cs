@@ -1707,6 +1707,8 @@ public class SquatsScales : MonoBehaviour
 
     public void OnEvent_SettingUnitClick()
     {
+        settingUnit = settingUnit == DisplayUnit.Kg ? DisplayUnit.Lbs : DisplayUnit.Kg;
+        Refresh();
     }
 
     public void OnEvent_DietStartClick()
