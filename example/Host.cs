@@ -22,6 +22,8 @@ public class Host
         Input.mousePosition = new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0);
         _output = output;
         scene = new Scene();
+        // The first frame runs before any input, as in the player.
+        Engine.Step(FrameSeconds);
     }
 
     /// <summary>

@@ -82,21 +82,21 @@ public class Scene
         AddButton("test-user", root, "Test user", n => Session.MakeTestUser());
 
         Transform tools = Add("Tools", root).transform;
-        (string name, View view, Action onClick)[] tabs =
+        (string name, string label, View view, Action onClick)[] tabs =
         {
-            ("view-snap", View.SnapMan, s.OnEvent_ViewSnapManClick),
-            ("view-exer", View.ExerMan, s.OnEvent_ViewExerManClick),
-            ("view-run", View.ExerRun, s.OnEvent_ViewExerRunClick),
-            ("view-bal", View.ExerBal, s.OnEvent_ViewExerBalClick),
-            ("view-diet", View.DietMan, s.OnEvent_ViewDietManClick),
-            ("view-setting", View.Setting, s.OnEvent_ViewSettingClick),
+            ("view-snap", "Weight", View.SnapMan, s.OnEvent_ViewSnapManClick),
+            ("view-exer", "History", View.ExerMan, s.OnEvent_ViewExerManClick),
+            ("view-run", "Squats", View.ExerRun, s.OnEvent_ViewExerRunClick),
+            ("view-bal", "Balance", View.ExerBal, s.OnEvent_ViewExerBalClick),
+            ("view-diet", "Diet", View.DietMan, s.OnEvent_ViewDietManClick),
+            ("view-setting", "Settings", View.Setting, s.OnEvent_ViewSettingClick),
         };
         s.toolConfigs = new SquatsScales.ToolConfig[tabs.Length];
         s.uiViewModeSwitch = new ActivateConfig[tabs.Length];
         for (int i = 0; i < tabs.Length; ++i)
         {
             Action onClick = tabs[i].onClick;
-            Button tab = AddButton(tabs[i].name, tools, null, n => onClick());
+            Button tab = AddButton(tabs[i].name, tools, tabs[i].label, n => onClick());
             tab.gameObject.AddComponent<Image>();
             s.toolConfigs[i] = new SquatsScales.ToolConfig { view = tabs[i].view, button = tab, sprites = Art(tabs[i].name + "-on", tabs[i].name + "-off") };
             s.uiViewModeSwitch[i] = Toggle(Add(tabs[i].view.ToString(), root));
@@ -254,7 +254,8 @@ public class Scene
         elem.addrText = AddLabel("Address", row.transform);
         connect.deviceList.prefab = elem;
 
-        AddButton("device", root, null, n =>
+        // A tap on a row of the list.
+        buttons["device"] = (list, n =>
         {
             List<Transform> rows = new List<Transform>();
             for (int i = 0; i < scroll.content.childCount; ++i)
