@@ -38,11 +38,6 @@ namespace UnityEngine
         {
             return new Vector2(a.x * d, a.y * d);
         }
-
-        public override string ToString()
-        {
-            return string.Format("({0:0.0}, {1:0.0})", x, y);
-        }
     }
 
     public struct Vector3
