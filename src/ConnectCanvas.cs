@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -39,9 +40,9 @@ public class ConnectCanvas : MonoBehaviour
             _remainSecsToRefresh -= Time.deltaTime;
             if (_remainSecsToRefresh <= 0)
             {
-                // May become null when the native side returns an empty list, which
-                // DeviceList.Refresh then reads.
-                Session.devices = Interop.Instance.CallGetDeviceList();
+                // The native side gives null for an empty list; DeviceList.Refresh reads an empty
+                // one.
+                Session.devices = Interop.Instance.CallGetDeviceList() ?? new List<DeviceSchema>();
                 _remainSecsToRefresh = refreshInterval;
                 Refresh();
             }

@@ -81,9 +81,8 @@ public class Graph : MonoBehaviour
                 uiPoint.gameObject.SetActive(true);
                 uiTime.gameObject.SetActive(true);
 
-                // Single-entry lists divide by zero here, giving a non-finite X; two or more
-                // spread from startX to endX.
-                float posX = startX + (endX - startX) * i / (snaps.Count - 1);
+                // Two or more entries spread from startX to endX; a single entry sits at startX.
+                float posX = startX + (endX - startX) * i / Mathf.Max(1, snaps.Count - 1);
 
                 Transform uiPointTrans = uiPoint.transform;
                 RectTransform uiPointRectTrans = uiPointTrans as RectTransform;
@@ -131,7 +130,7 @@ public class Graph : MonoBehaviour
                 uiPoint.gameObject.SetActive(true);
                 uiTime.gameObject.SetActive(true);
 
-                float posX = startX + (endX - startX) * i / (exers.Count - 1);
+                float posX = startX + (endX - startX) * i / Mathf.Max(1, exers.Count - 1);
                 int attempt = exers[i].attempt;
                 int success = exers[i].success;
 

@@ -44,6 +44,7 @@ public class Session
                 sysConfig = new SysConfigSchema();
             }
             string dirPath = GetProjectDir();
+            Directory.CreateDirectory(dirPath);
             string filePath = dirPath + "/sysconfig.json";
             string json = JsonUtility.ToJson(sysConfig, true);
             File.WriteAllText(filePath, json);
@@ -159,8 +160,6 @@ public class Session
         {
             string dirPath = GetProjectDir();
 
-            // Only the user save creates the folder. SaveSysConfig writes without this step, so it
-            // can fail on a fresh Android install until the folder exists.
             if(!Directory.Exists(dirPath))
             {
                 Directory.CreateDirectory(dirPath);

@@ -110,7 +110,8 @@ public class UserSchema
     public void AddSnap(SnapSchema snap)
     {
         snaps.Add(snap);
-        SnapMap[snap.tick] = snap;
+        // As when the map is rebuilt, an entry already there for the tick wins.
+        SnapMap.TryAdd(snap.tick, snap);
     }
 
     public void AddExer(string date, int attempt, int success)

@@ -361,7 +361,7 @@ public class SquatsScales : MonoBehaviour
 
         snapButtonLabel.text = "Weight / Save";
 
-        string weightStr = string.Format("{0:0.0}", _snapWeight);
+        string weightStr = FormatWeightValue(_snapWeight);
 
         for (int i = 0; i < uiSnapWeightLabels.Length; i++)
         {
@@ -930,8 +930,8 @@ public class SquatsScales : MonoBehaviour
 
             float rangeX = exFrame.sizeDelta.x * 0.5f;
             // Displacement is scaled against total mass times frameZoneModifier. The point sits at
-            // the frame edge when the offset equals rangeF. If mass is 0, rangeF is 0 and the
-            // point position is not finite.
+            // the frame edge when the offset equals rangeF. If mass is 0, a tiny rangeF keeps the
+            // position finite and puts an offset point far outside the frame.
             float rangeF = mass * sysConfig.frameZoneModifier;
 
             float mag = v.magnitude;
@@ -943,7 +943,7 @@ public class SquatsScales : MonoBehaviour
             if (!valid)
                 pos = Vector2.zero;
             else
-                pos = nrm * (mag / rangeF);
+                pos = nrm * (mag / Mathf.Max(rangeF, 0.00001f));
 
             // The point is converted from fraction of rangeF to pixels, where 1.0 is the
             // half-frame size.
@@ -1523,6 +1523,7 @@ public class SquatsScales : MonoBehaviour
             _snapIsPlaying = true;
             _snapPlayTime = Time.time;
             _snapStopTime = Time.time;
+            _snapWeight = 0;
         }
         else
         {
