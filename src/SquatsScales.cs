@@ -493,10 +493,15 @@ public class SquatsScales : MonoBehaviour
                 _examVectorResult = _examVectorCurrent;
                 _examWeightResult = _examWeightCurrent;
 
-                Session.AddSnap(new SnapSchema {
-                    tick = Util.GetUtcMilliseconds(),
-                    weight = _examWeightResult
-                });
+                // As with the weigh-in, a weight is stored only if it is above 10, so an empty
+                // scale adds no zero to the weight history.
+                if (_examWeightResult > 10)
+                {
+                    Session.AddSnap(new SnapSchema {
+                        tick = Util.GetUtcMilliseconds(),
+                        weight = _examWeightResult
+                    });
+                }
 
                 _examCountUpdateType = CountUpdateType.Count;
                 _examIsAttemptSuccess = true;
