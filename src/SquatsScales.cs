@@ -855,25 +855,25 @@ public class SquatsScales : MonoBehaviour
 
         _examWeightCurrent = curWeight;
         
-        float value1 = curValues[sensorIndexLT];
-        float value2 = curValues[sensorIndexRT];
-        float value3 = curValues[sensorIndexLB];
-        float value4 = curValues[sensorIndexRB];
+        float valueLT = curValues[sensorIndexLT];
+        float valueRT = curValues[sensorIndexRT];
+        float valueLB = curValues[sensorIndexLB];
+        float valueRB = curValues[sensorIndexRB];
 
         if (view == View.ExerBal)
         {
             // The balance gauge reads _examValuesCurrent. In result mode that array is not
             // refreshed, so it keeps the last live values.
-            float aleft_ = _examValuesCurrent[sensorIndexLT];
-            float aright = _examValuesCurrent[sensorIndexRT];
-            float bleft = _examValuesCurrent[sensorIndexLB];
-            float bright = _examValuesCurrent[sensorIndexRB];
+            float leftTop = _examValuesCurrent[sensorIndexLT];
+            float rightTop = _examValuesCurrent[sensorIndexRT];
+            float leftBottom = _examValuesCurrent[sensorIndexLB];
+            float rightBottom = _examValuesCurrent[sensorIndexRB];
 
-            float amass_ = aleft_ + bleft;
-            float bmass = aright + bright;
+            float leftMass = leftTop + leftBottom;
+            float rightMass = rightTop + rightBottom;
 
-            float diff = amass_ - bmass;
-            float sum = amass_ + bmass;
+            float diff = leftMass - rightMass;
+            float sum = leftMass + rightMass;
 
             diff -= _examBalanceZero;
 
@@ -884,8 +884,8 @@ public class SquatsScales : MonoBehaviour
 
             if (!_examIsInSession)
             {
-                amass_ = 0;
-                bmass = 0;
+                leftMass = 0;
+                rightMass = 0;
                 sum = 0;
                 diff = 0;
                 val = 0;
@@ -901,8 +901,8 @@ public class SquatsScales : MonoBehaviour
                     examBalanceLabelDiff.text = string.Format("{0}", Mathf.FloorToInt(Mathf.Abs(diff)));
                 }
 
-                examBalanceLabelValues[0].text = string.Format("{0}", Mathf.FloorToInt(amass_));
-                examBalanceLabelValues[1].text = string.Format("{0}", Mathf.FloorToInt(bmass));
+                examBalanceLabelValues[0].text = string.Format("{0}", Mathf.FloorToInt(leftMass));
+                examBalanceLabelValues[1].text = string.Format("{0}", Mathf.FloorToInt(rightMass));
                 examBalanceLabelValues[2].text = string.Format("{0}", Mathf.FloorToInt(Mathf.Abs(diff)));
 
                 // The threshold is in percent of total weight. For example, 0.14 is 14, so it
@@ -913,21 +913,21 @@ public class SquatsScales : MonoBehaviour
         }
         else
         {
-            examValueLabels[0].text = string.Format("{0}{1}", FormatWeightValue(value1), GetWeightUnit());
-            examValueLabels[1].text = string.Format("{0}{1}", FormatWeightValue(value2), GetWeightUnit());
-            examValueLabels[2].text = string.Format("{0}{1}", FormatWeightValue(value3), GetWeightUnit());
-            examValueLabels[3].text = string.Format("{0}{1}", FormatWeightValue(value4), GetWeightUnit());
+            examValueLabels[0].text = string.Format("{0}{1}", FormatWeightValue(valueLT), GetWeightUnit());
+            examValueLabels[1].text = string.Format("{0}{1}", FormatWeightValue(valueRT), GetWeightUnit());
+            examValueLabels[2].text = string.Format("{0}{1}", FormatWeightValue(valueLB), GetWeightUnit());
+            examValueLabels[3].text = string.Format("{0}{1}", FormatWeightValue(valueRB), GetWeightUnit());
 
-            examValueBars[0].value = Mathf.Clamp01(value1 / 100.0f);
-            examValueBars[1].value = Mathf.Clamp01(value2 / 100.0f);
-            examValueBars[2].value = Mathf.Clamp01(value3 / 100.0f);
-            examValueBars[3].value = Mathf.Clamp01(value4 / 100.0f);
+            examValueBars[0].value = Mathf.Clamp01(valueLT / 100.0f);
+            examValueBars[1].value = Mathf.Clamp01(valueRT / 100.0f);
+            examValueBars[2].value = Mathf.Clamp01(valueLB / 100.0f);
+            examValueBars[3].value = Mathf.Clamp01(valueRB / 100.0f);
 
-            float mass = (value1 + value2 + value3 + value4);
+            float mass = (valueLT + valueRT + valueLB + valueRB);
             // dx is right minus left across both rows, and dy is top minus bottom, in raw weight
             // units.
-            float dx = (value2 - value1) + (value4 - value3);
-            float dy = (value1 - value3) + (value2 - value4);
+            float dx = (valueRT - valueLT) + (valueRB - valueLB);
+            float dy = (valueLT - valueLB) + (valueRT - valueRB);
 
             Vector2 v = new Vector2(dx, dy);
             _examVectorCurrent = v;
@@ -954,9 +954,8 @@ public class SquatsScales : MonoBehaviour
             // half-frame size.
             pos *= rangeX;
 
-            // Despite its name, this is true while the point is inside the frame. The point is
-            // hidden once it leaves.
-            bool outFrame = Mathf.Max(Mathf.Abs(pos.x), Mathf.Abs(pos.y)) <= rangeX;
+            // The point is hidden once it leaves the frame.
+            bool inFrame = Mathf.Max(Mathf.Abs(pos.x), Mathf.Abs(pos.y)) <= rangeX;
 
             float tzL = rangeF * sysConfig.balanceZoneL;
             float tzR = rangeF * sysConfig.balanceZoneR;
@@ -970,7 +969,7 @@ public class SquatsScales : MonoBehaviour
             Image zoneImage = exBalanceZone.GetComponentInChildren<Image>();
             zoneImage.color = outZone ? exBalanceOutColor : exBalanceInColor;
 
-            exBalancePoint.gameObject.SetActive(outFrame);
+            exBalancePoint.gameObject.SetActive(inFrame);
             exBalancePoint.anchoredPosition = pos;
         }
 
