@@ -1131,24 +1131,24 @@ public class SquatsScales : MonoBehaviour
 
     void Refresh()
     {
-        bool isSession1 = view == View.ExerRun;
-        bool isSession2 = view == View.ExerBal;
+        bool isExerRun = view == View.ExerRun;
+        bool isExerBal = view == View.ExerBal;
 
         // The routine for the view being left is stopped, and its handle cleared, so that
         // RefreshExerRun and RefreshExerBal start a fresh one on return.
-        if (!isSession1 && _examCogCoroutine != null)
+        if (!isExerRun && _examCogCoroutine != null)
         {
             StopCoroutine(_examCogCoroutine);
             _examCogCoroutine = null;
         }
 
-        if (!isSession2 && _examBalanceCoroutine != null)
+        if (!isExerBal && _examBalanceCoroutine != null)
         {
             StopCoroutine(_examBalanceCoroutine);
             _examBalanceCoroutine = null;
         }
 
-        Util.UiActivate(uiViewModeSwitchByAnyExam, isSession1 || isSession2);
+        Util.UiActivate(uiViewModeSwitchByAnyExam, isExerRun || isExerBal);
         Util.UiSwitch(uiViewModeSwitch, (int)view);
 
         for (int i = 0; i < toolConfigs.Length; i++)
