@@ -23,33 +23,32 @@ public class DietDate : MonoBehaviour
     {
         DietSchema diet = Session.user.diet;
 
-        // Block number, used only for the squat target.
-        int date = dayIndex / 5;
+        int block = dayIndex / 5;
         int order = dayIndex % 5;
         bool off = order == 4;
         bool active = diet.startDateTick != 0;
         // A day counts as past once its date is today or earlier, and only after the plan has
         // started.
-        bool post = active && diet.GetRelativeDate(dayIndex) <= System.DateTime.Today;
+        bool past = active && diet.GetRelativeDate(dayIndex) <= System.DateTime.Today;
 
         Util.UiActivate(dietActiveToggle, active);
         Util.UiActivate(offDayToggle, off);
-        Util.UiActivate(postToggle, post);
+        Util.UiActivate(postToggle, past);
 
         if (dateLabels.Length > 0)
         {
-            System.DateTime date2;
+            System.DateTime date;
             if (active)
             {
-                date2 = diet.GetRelativeDate(dayIndex);
+                date = diet.GetRelativeDate(dayIndex);
             }
             else
             {
                 // Before the plan starts, dates are previewed from the current moment.
-                date2 = System.DateTime.Now.AddDays(dayIndex);
+                date = System.DateTime.Now.AddDays(dayIndex);
             }
 
-            string text = string.Format("{0} {1} {2}", date2.Day, date2.Month, date2.Year);
+            string text = string.Format("{0} {1} {2}", date.Day, date.Month, date.Year);
             for (int i = 0; i < dateLabels.Length; ++i)
             {
                 dateLabels[i].text = text;
@@ -72,7 +71,7 @@ public class DietDate : MonoBehaviour
             {
                 // Target grows 20 per block and 5 per day within it, e.g. dayIndex 7 gives 40 + 20
                 // + 10 = 70; off days need 0.
-                require = 40 + date * 20 + order * 5;
+                require = 40 + block * 20 + order * 5;
             }
 
             string text = string.Format("{0}", require);

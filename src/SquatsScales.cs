@@ -1383,27 +1383,27 @@ public class SquatsScales : MonoBehaviour
                     // The plan target is counted in weeks of 5 days, where the fifth day (j == 4)
                     // adds nothing. Each counted day adds 40, plus 20 per week and 5 per day. For
                     // example, dietDateCount 5 gives 40+45+50+55 = 190.
-                    int count = dietDateCount - 1;
+                    int lastDayIndex = dietDateCount - 1;
 
-                    int m = count / 5;
-                    int l = count % 5;
+                    int lastWeek = lastDayIndex / 5;
+                    int lastDayOfWeek = lastDayIndex % 5;
 
-                    int t = 0;
+                    int target = 0;
 
-                    for (int i = 0; i <= m; i++)
+                    for (int i = 0; i <= lastWeek; i++)
                     {
-                        for (int j = 0, jj = (i == m ? l + 1 : 5); j < jj; j++)
+                        for (int j = 0, numDays = (i == lastWeek ? lastDayOfWeek + 1 : 5); j < numDays; j++)
                         {
                             if (j == 4) continue;
 
-                            t += 40 + i * 20 + j * 5;
+                            target += 40 + i * 20 + j * 5;
                         }
                     }
 
                     // The end date is dietDateCount days after the start, which is the day after
                     // the last plan day.
                     DateTime endDate = startDate.AddDays(dietDateCount);
-                    msg = string.Format("Target {0} / {1} Days\r\nEnd day : {2} {3} {4}", t, dietDateCount, endDate.Day, endDate.Month, endDate.Year);
+                    msg = string.Format("Target {0} / {1} Days\r\nEnd day : {2} {3} {4}", target, dietDateCount, endDate.Day, endDate.Month, endDate.Year);
                 }
             }
 
@@ -1435,10 +1435,10 @@ public class SquatsScales : MonoBehaviour
 
             r.gameObject.SetActive(true);
 
-            int m = i / 5;
-            int l = i % 5;
+            int row = i / 5;
+            int column = i % 5;
 
-            r.anchoredPosition = dietDateStartPos + new Vector2(dietDateStep.x * l, dietDateStep.y * m);
+            r.anchoredPosition = dietDateStartPos + new Vector2(dietDateStep.x * column, dietDateStep.y * row);
 
             DietDate dd = r.GetComponentInChildren<DietDate>();
             dd.dayIndex = i;
