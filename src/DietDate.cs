@@ -88,7 +88,7 @@ public class DietDate : MonoBehaviour
             {
                 // Day offset in milliseconds from the plan start tick; the resulting key must
                 // match the date strings stored in ExerMap.
-                long dateTick = diet.startDateTick + 1000L*86400L*dayIndex;
+                long dateTick = diet.startDateTick + Util.OneDayAsMilliseconds * dayIndex;
                 string dateText = Util.GetShortDateOnlyText(dateTick);
                 ExerSchema exer;
                 if (Session.user.ExerMap.TryGetValue(dateText, out exer))

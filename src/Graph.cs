@@ -71,8 +71,6 @@ public class Graph : MonoBehaviour
 
         if (isSnapGraph)
         {
-            List<SnapSchema> snaps = this.snaps;
-
             for (int i = 0; i < snaps.Count; ++i)
             {
                 GraphPoint uiPoint = Instantiate(uiPointPrefab.gameObject, transform, false).GetComponent<GraphPoint>();

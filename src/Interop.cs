@@ -221,8 +221,7 @@ public class Interop : MonoBehaviour
         if (_isAndroid)
         {
             // Shared argument array avoids per-call allocation, which makes this non-reentrant.
-            object[] args = _customCommandTempArgs;
-            args[0] = argsText;
+            _customCommandTempArgs[0] = argsText;
             jvalue[] jargs = AndroidJNIHelper.CreateJNIArgArray(_customCommandTempArgs);
 
             IntPtr methodId;
@@ -236,12 +235,11 @@ public class Interop : MonoBehaviour
             result = AndroidJNI.CallStringMethod(_androidRawActivityObject, methodId, jargs);
             // The JNI argument array must be released after every call to avoid leaking local
             // references.
-            AndroidJNIHelper.DeleteJNIArgArray(args, jargs);
+            AndroidJNIHelper.DeleteJNIArgArray(_customCommandTempArgs, jargs);
         }
         else
         {
-            result = string.Empty;
-            result = OnCallCustomCommand(methodName, argsText, result);
+            result = OnCallCustomCommand(methodName, argsText, string.Empty);
         }
         return result;
     }
