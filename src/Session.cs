@@ -207,15 +207,15 @@ public class Session
         // Truncating to local midnight makes each bucket a full local day. When inTimeIsFirst is
         // set, the date is moved to the last day of the range, because the loop below counts
         // backwards from it.
-        DateTime output = new DateTime(inTime.Year, inTime.Month, inTime.Day);
+        DateTime lastDay = new DateTime(inTime.Year, inTime.Month, inTime.Day);
         if(inTimeIsFirst)
         {
             // For example, inTime on the 1st of a month with numStats 30 starts the backward walk
             // on the 30th.
-            output = output.AddDays(numStats - 1);
+            lastDay = lastDay.AddDays(numStats - 1);
         }
 
-        long outputUtc = Util.GetUtcMillisecondsFromLocalTime(output);
+        long lastDayUtc = Util.GetUtcMillisecondsFromLocalTime(lastDay);
 
         List<SnapSchema> stats = new List<SnapSchema>();
 
@@ -226,7 +226,7 @@ public class Session
             // Days are stepped back from the newest one, and the index into the snaps only ever
             // moves down. This relies on user.snaps being sorted by ascending tick, which LoadUser
             // enforces. A snap added out of order would be skipped or counted in the wrong day.
-            long statUtc = outputUtc - day * Util.OneDayAsMilliseconds;
+            long statUtc = lastDayUtc - day * Util.OneDayAsMilliseconds;
             long nextDayUtc = statUtc + Util.OneDayAsMilliseconds;
 
             SnapSchema stat = new SnapSchema()
@@ -398,19 +398,19 @@ public class Session
     {
         string methodName = Util.GetCurrentMethodName(1);
 
-        DateTime output = new DateTime(inTime.Year, inTime.Month, inTime.Day);
+        DateTime lastDay = new DateTime(inTime.Year, inTime.Month, inTime.Day);
         if(inTimeIsFirst)
         {
-            output = output.AddDays(numStats - 1);
+            lastDay = lastDay.AddDays(numStats - 1);
         }
 
-        long outputUtc = Util.GetUtcMillisecondsFromLocalTime(output);
+        long lastDayUtc = Util.GetUtcMillisecondsFromLocalTime(lastDay);
 
         List<ExerSchema> stats = new List<ExerSchema>();
 
         for(int day = 0; day < numStats; day++)
         {
-            long statUtc = outputUtc - day * Util.OneDayAsMilliseconds;
+            long statUtc = lastDayUtc - day * Util.OneDayAsMilliseconds;
             string statDate = Util.GetShortDateOnlyText(statUtc);
 
             ExerSchema stat = new ExerSchema()
